@@ -344,8 +344,7 @@ public class carroscript : MonoBehaviour
             TempInt = (int)hangtime;
             GUI.Label(new Rect(10, Screen.height - 105, 200, 20), RuntimeServices.op_Addition("HangTime = ", TempInt));
         }
-        // Same rectangle as the hang time label, so the two overlap when both show.
-        GUI.Label(new Rect(10, Screen.height - 105, 200, 20), RuntimeServices.op_Addition("LapTime = ", timer.ToString("F2")));
+        GUI.Label(new Rect(10, Screen.height - 130, 200, 20), RuntimeServices.op_Addition("LapTime = ", timer.ToString("F2")));
         if (wrongway)
         {
             GUI.color = Color.red;

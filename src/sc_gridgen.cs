@@ -56,7 +56,7 @@ public class sc_gridgen : MonoBehaviour {
 	/// change together.
 	/// </summary>
 	public virtual int valor_t(int x, int z){
-		return ((x*qx)+z);
+		return ((x*qz)+z);
 	}
 	
 	/// <summary>
@@ -188,7 +188,7 @@ public class sc_gridgen : MonoBehaviour {
 				Transform det_f= Instantiate(fab, new Vector3(transform.position.x+tx*cx,transform.position.y, transform.position.z+tz*cz), transform.rotation) as Transform;			
 				
 				det_f.GetComponent<sc_griddetect>().origin=transform;
-				det_f.GetComponent<sc_griddetect>().id=(cx*qx)+cz;
+				det_f.GetComponent<sc_griddetect>().id=(cx*qz)+cz;
 
 				
 				det_f.parent=pivot;
