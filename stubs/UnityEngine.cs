@@ -495,10 +495,10 @@ namespace UnityEngine
         {
             get
             {
-                for (Transform t = transform; t != null; t = t.parent)
-                    if (t.GetComponent<Rigidbody>() != null)
-                        return t.GetComponent<Rigidbody>();
-                return null;
+                Rigidbody found = null;
+                for (Transform t = transform; t != null && found == null; t = t.parent)
+                    found = t.GetComponent<Rigidbody>();
+                return found;
             }
         }
     }
@@ -567,12 +567,13 @@ namespace UnityEngine
             hitInfo = default(RaycastHit);
             Vector3 d = direction.normalized;
             float nearest = float.PositiveInfinity;
-            foreach (Collider box in Engine.Colliders().Where(c => !c.isTrigger))
+            float[] o = { origin.x, origin.y, origin.z }, dir = { d.x, d.y, d.z };
+            foreach (Collider box in Engine.Live<Collider>().Where(c => !c.isTrigger))
             {
                 float enter = float.NegativeInfinity;
                 float exit = float.PositiveInfinity;
-                float[] o = { origin.x, origin.y, origin.z }, dir = { d.x, d.y, d.z };
-                float[] lo = { box.min.x, box.min.y, box.min.z }, hi = { box.max.x, box.max.y, box.max.z };
+                Vector3 min = box.min, max = box.max;
+                float[] lo = { min.x, min.y, min.z }, hi = { max.x, max.y, max.z };
                 for (int i = 0; i < 3; i++)
                 {
                     if (dir[i] == 0)
@@ -619,13 +620,13 @@ namespace UnityEngine
             Time.deltaTime = step;
             Time.time += step;
             Input.NextFrame();
-            foreach (MonoBehaviour behaviour in Behaviours().Where(b => !b.started))
+            foreach (MonoBehaviour behaviour in Live<MonoBehaviour>().Where(b => !b.started))
             {
                 behaviour.started = true;
                 Send(behaviour, "Start");
             }
             PhysicsStep(step);
-            List<MonoBehaviour> started = Behaviours().Where(b => b.started).ToList();
+            List<MonoBehaviour> started = Live<MonoBehaviour>().Where(b => b.started).ToList();
             foreach (MonoBehaviour behaviour in started)
                 Send(behaviour, "Update");
             foreach (MonoBehaviour behaviour in started)
@@ -636,14 +637,10 @@ namespace UnityEngine
             objects.RemoveAll(o => o.destroyed);
         }
 
-        internal static List<Collider> Colliders()
+        // The components of type T on live objects, in the objects' order.
+        internal static List<T> Live<T>()
         {
-            return objects.Where(o => o.live).SelectMany(o => o.components.OfType<Collider>()).ToList();
-        }
-
-        static List<MonoBehaviour> Behaviours()
-        {
-            return objects.Where(o => o.live).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
+            return objects.Where(o => o.live).SelectMany(o => o.components.OfType<T>()).ToList();
         }
 
         // Messages are found by name; an inactive or destroyed object gets none.
@@ -656,16 +653,19 @@ namespace UnityEngine
 
         static void PhysicsStep(float step)
         {
-            foreach (Rigidbody body in objects.Where(o => o.live).SelectMany(o => o.components.OfType<Rigidbody>()).ToList())
+            foreach (Rigidbody body in Live<Rigidbody>())
                 body.Step(step);
-            List<Collider> colliders = Colliders();
+            List<Collider> colliders = Live<Collider>();
+            // Each box's bounds once a step, not once a pair.
+            Vector3[] min = colliders.Select(c => c.min).ToArray(), max = colliders.Select(c => c.max).ToArray();
             HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    if ((a.isTrigger || b.isTrigger) && (a.body == null || a.body != b.body)
-                        && a.min.x < b.max.x && b.min.x < a.max.x && a.min.y < b.max.y && b.min.y < a.max.y && a.min.z < b.max.z && b.min.z < a.max.z)
+                    if ((a.isTrigger || b.isTrigger)
+                        && min[i].x < max[j].x && min[j].x < max[i].x && min[i].y < max[j].y && min[j].y < max[i].y && min[i].z < max[j].z && min[j].z < max[i].z
+                        && (a.body == null || a.body != b.body))
                         now.Add((a, b));
                 }
             foreach ((Collider a, Collider b) in now)
