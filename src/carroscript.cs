@@ -164,7 +164,7 @@ public class carroscript : MonoBehaviour
                     AxleDir = AxleDir.normalized;
                     rotcoef = -AxleDir.x;
                     TempFloat = 1f;
-                    if (Input.GetKey(KeyCode.Space))
+                    if (Input.GetKey(KeyCode.Space) && controled)
                         TempFloat = 2f;
                     // The couple on eixo and eixo_inv is flipped by which side the car is moving
                     // toward, so the turn follows the direction of travel.

@@ -26,6 +26,8 @@ public class sc_griddetect : MonoBehaviour
     public virtual void  OnTriggerEnter(Collider collider)
     {
         ((sc_gridgen)(origin.GetComponent(typeof(sc_gridgen))) as sc_gridgen).refs_b[id] = false;
+        // Destroy waits for the end of the frame; no Update may mark the cell free before then.
+        enabled = false;
         UnityEngine.Object.Destroy(gameObject);
     }
 

@@ -351,9 +351,10 @@ namespace UnityEngine
             return clone;
         }
 
+        // As in the engine, the object goes at the end of the frame.
         public static void Destroy(Object obj)
         {
-            ((GameObject)obj).destroyed = true;
+            Engine.destroying.Add((GameObject)obj);
         }
     }
 
@@ -479,6 +480,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Component
     {
+        public bool enabled = true;
         internal bool started;
     }
 
@@ -603,12 +605,14 @@ namespace UnityEngine
     public static class Engine
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
+        internal static readonly List<GameObject> destroying = new List<GameObject>();
         static HashSet<(Collider, Collider)> overlapping = new HashSet<(Collider, Collider)>();
 
         /// <summary>Empties the scene, the input and the clock, for a new scene.</summary>
         public static void Clear()
         {
             objects.Clear();
+            destroying.Clear();
             overlapping.Clear();
             Input.Clear();
             GUI.labels.Clear();
@@ -626,7 +630,7 @@ namespace UnityEngine
                 Send(behaviour, "Start");
             }
             PhysicsStep(step);
-            List<MonoBehaviour> started = Live<MonoBehaviour>().Where(b => b.started).ToList();
+            List<MonoBehaviour> started = Live<MonoBehaviour>().Where(b => b.started && b.enabled).ToList();
             foreach (MonoBehaviour behaviour in started)
                 Send(behaviour, "Update");
             foreach (MonoBehaviour behaviour in started)
@@ -634,6 +638,9 @@ namespace UnityEngine
             GUI.labels.Clear();
             foreach (MonoBehaviour behaviour in started)
                 Send(behaviour, "OnGUI");
+            foreach (GameObject o in destroying)
+                o.destroyed = true;
+            destroying.Clear();
             objects.RemoveAll(o => o.destroyed);
         }
 

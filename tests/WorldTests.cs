@@ -10,10 +10,12 @@ public class WorldTests
         return Enumerable.Range(0, grid.final_area.length).Select(i => (grid.final_area[i] as Transform).GetComponent<IA_area>()).ToArray();
     }
 
-    [Fact]
-    public void The_probes_mark_the_cells_under_obstacles_and_the_free_cells_merge_into_areas()
+    // With framemax 0 a probe's contact comes in the same frame as its timeout.
+    [Theory, InlineData(3), InlineData(0)]
+    public void The_probes_mark_the_cells_under_obstacles_and_the_free_cells_merge_into_areas(int framemax)
     {
         Scene scene = Scene.Build();
+        scene.grid.fab.GetComponent<sc_griddetect>().framemax = framemax;
         scene.Run(15);
         Assert.False(scene.grid.gerou);
         scene.Run(1);
