@@ -113,7 +113,7 @@ public class carroscript : MonoBehaviour
         i = marchas.Length - 2;
         while (i >= 0)
         {
-            if (!(((velocity_car)(this.GetComponent(typeof(velocity_car))) as velocity_car).velocity >= marchas[i]))
+            if (!(GetComponent<velocity_car>().velocity >= marchas[i]))
                 marcha = i;
             i--;
         }
@@ -129,7 +129,7 @@ public class carroscript : MonoBehaviour
         // index, so the arrays must line up.
         while (i < rodas.Length)
         {
-            if (((sc_suspension)(rodas[i].GetComponent(typeof(sc_suspension))) as sc_suspension).touching)
+            if (rodas[i].GetComponent<sc_suspension>().touching)
             {
                 // Reverse and braking push with half the force of forward throttle.
                 if (controled)
@@ -143,7 +143,7 @@ public class carroscript : MonoBehaviour
                 GetComponent<Rigidbody>().angularDrag = GetComponent<Rigidbody>().angularDrag + def_rot_drag / rodas.Length * dragcoef;
                 touched = true;
             }
-            if (((sc_suspension)(rodas[i].GetComponent(typeof(sc_suspension))) as sc_suspension).rotavel)
+            if (rodas[i].GetComponent<sc_suspension>().rotavel)
             {
                 if (controled)
                 {
@@ -156,7 +156,7 @@ public class carroscript : MonoBehaviour
                     if (!(Input.GetAxis("Horizontal") <= -0.9f) && !(Input.GetAxis("Horizontal") >= 0.9f))
                         eixo[i].rotation = Quaternion.Lerp(eixo[i].rotation, dirs[2].rotation, 25 * Time.deltaTime);
                 }
-                if (((sc_suspension)(rodas[i].GetComponent(typeof(sc_suspension))) as sc_suspension).touching)
+                if (rodas[i].GetComponent<sc_suspension>().touching)
                 {
                     // rotcoef is the sideways lean of the steered axle, so a straight axle gives
                     // no yaw force.
@@ -183,7 +183,7 @@ public class carroscript : MonoBehaviour
             i++;
         }
         // Body contact replaces the wheel drag with the full value instead of adding to it.
-        if (((sc_suspension)(carrotriger.GetComponent(typeof(sc_suspension))) as sc_suspension).touching)
+        if (carrotriger.GetComponent<sc_suspension>().touching)
         {
             GetComponent<Rigidbody>().drag = def_drag * dragcoef;
             GetComponent<Rigidbody>().angularDrag = def_rot_drag * dragcoef;
@@ -332,7 +332,7 @@ public class carroscript : MonoBehaviour
     public virtual void  OnGUI()
     {
         GUI.color = Color.white;
-        int TempInt = (int) ((velocity_car)(this.GetComponent(typeof(velocity_car))) as velocity_car).velocity;
+        int TempInt = (int) GetComponent<velocity_car>().velocity;
         GUI.Label(new Rect(10, Screen.height - 30, 200, 20), RuntimeServices.op_Addition(TempInt.ToString(), " Km/h"));
         // Progress is checkpoints over cpmax; cpmax is a float so the division is not truncated,
         // e.g. 15/30 shows 50%.

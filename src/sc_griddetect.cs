@@ -25,7 +25,7 @@ public class sc_griddetect : MonoBehaviour
 
     public virtual void  OnTriggerEnter(Collider collider)
     {
-        ((sc_gridgen)(origin.GetComponent(typeof(sc_gridgen))) as sc_gridgen).refs_b[id] = false;
+        origin.GetComponent<sc_gridgen>().refs_b[id] = false;
         // Destroy waits for the end of the frame; no Update may mark the cell free before then.
         enabled = false;
         UnityEngine.Object.Destroy(gameObject);
@@ -36,7 +36,7 @@ public class sc_griddetect : MonoBehaviour
         framecount++;
         if (framecount > framemax)
         {
-            ((sc_gridgen)(origin.GetComponent(typeof(sc_gridgen))) as sc_gridgen).refs_b[id] = true;
+            origin.GetComponent<sc_gridgen>().refs_b[id] = true;
             UnityEngine.Object.Destroy(gameObject);
         }
     }

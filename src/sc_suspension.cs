@@ -44,7 +44,7 @@ public class sc_suspension : MonoBehaviour
             if (touching)
             {
                 float TempFloat = 0f;
-                TempFloat = ((velocity_car)(rootcar.GetComponent(typeof(velocity_car))) as velocity_car).velocity / 40;
+                TempFloat = rootcar.GetComponent<velocity_car>().velocity / 40;
                 if (!(TempFloat <= 1))
                     TempFloat = 1;
                 part.emissionRate = TempFloat * 20;

@@ -385,9 +385,7 @@ namespace UnityEngine
             return component;
         }
 
-        public T GetComponent<T>() where T : Component { return (T)GetComponent(typeof(T)); }
-
-        public Component GetComponent(Type type) { return components.FirstOrDefault(type.IsInstanceOfType); }
+        public T GetComponent<T>() where T : Component { return components.OfType<T>().FirstOrDefault(); }
 
         public void SetActiveRecursively(bool state)
         {
@@ -406,8 +404,6 @@ namespace UnityEngine
         public override string name { get { return owner.name; } set { owner.name = value; } }
 
         public T GetComponent<T>() where T : Component { return owner.GetComponent<T>(); }
-
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
     }
 
     /// <summary>Position, rotation and scale relative to the parent; children move and turn with it.</summary>
