@@ -1,5 +1,4 @@
 using System;
-using Boo.Lang.Runtime;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -333,18 +332,18 @@ public class carroscript : MonoBehaviour
     {
         GUI.color = Color.white;
         int TempInt = (int) GetComponent<velocity_car>().velocity;
-        GUI.Label(new Rect(10, Screen.height - 30, 200, 20), RuntimeServices.op_Addition(TempInt.ToString(), " Km/h"));
+        GUI.Label(new Rect(10, Screen.height - 30, 200, 20), TempInt + " Km/h");
         // Progress is checkpoints over cpmax; cpmax is a float so the division is not truncated,
         // e.g. 15/30 shows 50%.
         TempInt = (int) (100 * (CP_num / cpmax));
-        GUI.Label(new Rect(10, Screen.height - 55, 200, 20), RuntimeServices.op_Addition(RuntimeServices.op_Addition("Progresso = ", TempInt.ToString()), "%"));
-        GUI.Label(new Rect(10, Screen.height - 80, 200, 20), RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("LAP ", laps), "/"), lapsmax));
+        GUI.Label(new Rect(10, Screen.height - 55, 200, 20), "Progresso = " + TempInt + "%");
+        GUI.Label(new Rect(10, Screen.height - 80, 200, 20), "LAP " + laps + "/" + lapsmax);
         if (!(hangtime <= 5))
         {
             TempInt = (int)hangtime;
-            GUI.Label(new Rect(10, Screen.height - 105, 200, 20), RuntimeServices.op_Addition("HangTime = ", TempInt));
+            GUI.Label(new Rect(10, Screen.height - 105, 200, 20), "HangTime = " + TempInt);
         }
-        GUI.Label(new Rect(10, Screen.height - 130, 200, 20), RuntimeServices.op_Addition("LapTime = ", timer.ToString("F2")));
+        GUI.Label(new Rect(10, Screen.height - 130, 200, 20), "LapTime = " + timer.ToString("F2"));
         if (wrongway)
         {
             GUI.color = Color.red;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Boo.Lang;
 
 /// <summary>
 /// Spawns one detector cell per grid square over several frames, then merges the true entries of
