@@ -85,23 +85,22 @@ public class carroscript : MonoBehaviour
             timer = 0f;
         }
         velmag = GetComponent<Rigidbody>().velocity.magnitude;
-        LayerMask TempMask;
         RaycastHit hit;
         cam_add_pos = Vector3.Lerp(cam_add_pos, GetComponent<Rigidbody>().velocity, Time.deltaTime);
         int i = 0;
-        Vector3 TempVector;
+        Vector3 MoveDir;
         Vector3 AxleDir;
         // Drag is rebuilt from zero every frame by the grounded wheels below, so a car with no
         // contact keeps no drag at all.
         GetComponent<Rigidbody>().drag = 0.0f;
         GetComponent<Rigidbody>().angularDrag = 0.0f;
-        // TempVector is the velocity direction in the car's own space; its x part is the sideways
+        // MoveDir is the velocity direction in the car's own space; its x part is the sideways
         // share of the motion, used for drift drag and steering sign.
-        TempVector = transform.InverseTransformPoint(transform.position + GetComponent<Rigidbody>().velocity);
-        TempVector = TempVector.normalized;
+        MoveDir = transform.InverseTransformPoint(transform.position + GetComponent<Rigidbody>().velocity);
+        MoveDir = MoveDir.normalized;
         // Sliding sideways lowers the drag factor: with dragmin 0.5 and a fully sideways slide (x
         // = 1), dragcoef is 0.5; straight motion gives 1.
-        dragcoef = 1 - Mathf.Abs(TempVector.x) * dragmin;	
+        dragcoef = 1 - Mathf.Abs(MoveDir.x) * dragmin;	
         // Space inverts the factor so drift drag grows with sideways slip instead of shrinking.
         if (Input.GetKey(KeyCode.Space) && controled)
             dragcoef = 1 - dragcoef;
@@ -123,7 +122,7 @@ public class carroscript : MonoBehaviour
             rotcoef2 = 1f;
         touched = false;
         i = 0;
-        float TempFloat;
+        float SteerMulti;
         // rodas, roda_f, eixo, eixo_inv and the sc_suspension on each wheel are read by the same
         // index, so the arrays must line up.
         while (i < rodas.Length)
@@ -162,20 +161,20 @@ public class carroscript : MonoBehaviour
                     AxleDir = transform.InverseTransformPoint(transform.position + eixo[i].up);
                     AxleDir = AxleDir.normalized;
                     rotcoef = -AxleDir.x;
-                    TempFloat = 1f;
+                    SteerMulti = 1f;
                     if (Input.GetKey(KeyCode.Space) && controled)
-                        TempFloat = 2f;
+                        SteerMulti = 2f;
                     // The couple on eixo and eixo_inv is flipped by which side the car is moving
                     // toward, so the turn follows the direction of travel.
-                    if (!(TempVector.x <= 0))
+                    if (!(MoveDir.x <= 0))
                     {
-                        GetComponent<Rigidbody>().AddForceAtPosition(transform.forward * rotforce * TempFloat * Time.deltaTime * rotcoef * rotcoef2, eixo[i].position, ForceMode.Force);
-                        GetComponent<Rigidbody>().AddForceAtPosition(-transform.forward * rotforce * TempFloat * Time.deltaTime * rotcoef * rotcoef2, eixo_inv[i].position, ForceMode.Force);
+                        GetComponent<Rigidbody>().AddForceAtPosition(transform.forward * rotforce * SteerMulti * Time.deltaTime * rotcoef * rotcoef2, eixo[i].position, ForceMode.Force);
+                        GetComponent<Rigidbody>().AddForceAtPosition(-transform.forward * rotforce * SteerMulti * Time.deltaTime * rotcoef * rotcoef2, eixo_inv[i].position, ForceMode.Force);
                     }
                     else
                     {
-                        GetComponent<Rigidbody>().AddForceAtPosition(-transform.forward * rotforce * TempFloat * Time.deltaTime * rotcoef * rotcoef2, eixo[i].position, ForceMode.Force);
-                        GetComponent<Rigidbody>().AddForceAtPosition(transform.forward * rotforce * TempFloat * Time.deltaTime * rotcoef * rotcoef2, eixo_inv[i].position, ForceMode.Force);
+                        GetComponent<Rigidbody>().AddForceAtPosition(-transform.forward * rotforce * SteerMulti * Time.deltaTime * rotcoef * rotcoef2, eixo[i].position, ForceMode.Force);
+                        GetComponent<Rigidbody>().AddForceAtPosition(transform.forward * rotforce * SteerMulti * Time.deltaTime * rotcoef * rotcoef2, eixo_inv[i].position, ForceMode.Force);
                     }
                 }
             }
@@ -208,26 +207,17 @@ public class carroscript : MonoBehaviour
             if (!(reset_cont >= 3))
                 if (!(transform.up.y >= 0.2f))
                     reset_cont += Time.deltaTime;
-        float ff;
-        Vector3 ffff;
-        float TempFloat2;
-        Vector3 TempV3;
-        float TempFloat3;
-        Vector3 TempV2;
-        int tempi;
-        Vector3 TempV5;
-        int tempi2;
-        Vector3 TempV4;
+        Vector3 NewPosition;
+        Vector3 NewVelocity;
         // Reset lifts the car 6 units, levels it along last_forward and keeps a tenth of its
         // motion.
         if (!(reset_cont < 3) && Input.GetKeyDown(KeyCode.R) && controled)
         {
             reset_cont = 0;
             resetCP_cont = 0;
-            ff = transform.position.y + 6;
-            ffff = transform.position;
-            ffff.y = ff;
-            transform.position = ffff;
+            NewPosition = transform.position;
+            NewPosition.y += 6;
+            transform.position = NewPosition;
             transform.rotation = Quaternion.LookRotation(new Vector3(last_forward.x, 0, last_forward.z), Vector3.up);
             GetComponent<Rigidbody>().velocity = GetComponent<Rigidbody>().velocity * 0.1f;
             GetComponent<Rigidbody>().angularVelocity = GetComponent<Rigidbody>().angularVelocity * 0.1f;
@@ -244,14 +234,12 @@ public class carroscript : MonoBehaviour
             wrongway = false;
             // Layer mask 1 checks only the Default layer; on a hit the car lands 10 units above
             // the ground under the checkpoint.
-            TempMask = 1;
-            if (Physics.Raycast(lastCP.position, Vector3.down, out hit, 1000, TempMask.value))
+            if (Physics.Raycast(lastCP.position, Vector3.down, out hit, 1000, 1))
             {
                 transform.position = hit.point;
-                TempFloat = transform.position.y + 10f;
-                TempV3 = transform.position;
-                TempV3.y = TempFloat;
-                transform.position = TempV3;
+                NewPosition = transform.position;
+                NewPosition.y += 10f;
+                transform.position = NewPosition;
                 transform.rotation = lastCP.rotation;
             }
             else
@@ -266,20 +254,14 @@ public class carroscript : MonoBehaviour
         // left, and the lap timer stays at 0.
         if (locked)
         {
-            TempFloat2 = locker.position.x;
-            TempV2 = transform.position;
-            TempV2.x = TempFloat2;
-            transform.position = TempV2;
-            TempFloat3 = locker.position.z;
-            TempV3 = transform.position;
-            TempV3.z = TempFloat3;
-            transform.position = TempV3;
-            TempV4 = GetComponent<Rigidbody>().velocity;
-            TempV4.x = tempi = 0;
-            GetComponent<Rigidbody>().velocity = TempV4;
-            TempV5 = GetComponent<Rigidbody>().velocity;
-            TempV5.z = tempi2 = 0;
-            GetComponent<Rigidbody>().velocity = TempV5;
+            NewPosition = transform.position;
+            NewPosition.x = locker.position.x;
+            NewPosition.z = locker.position.z;
+            transform.position = NewPosition;
+            NewVelocity = GetComponent<Rigidbody>().velocity;
+            NewVelocity.x = 0;
+            NewVelocity.z = 0;
+            GetComponent<Rigidbody>().velocity = NewVelocity;
             transform.rotation = locker.rotation;
             timer = 0f;
         }
@@ -296,32 +278,32 @@ public class carroscript : MonoBehaviour
                 if (cam_type > 3)
                     cam_type = 0;
             }
-            Vector3 TempV = default(Vector3);
+            Vector3 CamOffset = default(Vector3);
             if (cam_type == 0)
             {
-                TempV = transform.right * 15f;
-                TempV.y = TempV.y * 0.7f;
-                thecam.position = transform.position - TempV + Vector3.up * 4 - cam_add_pos * 0.1f;
+                CamOffset = transform.right * 15f;
+                CamOffset.y = CamOffset.y * 0.7f;
+                thecam.position = transform.position - CamOffset + Vector3.up * 4 - cam_add_pos * 0.1f;
                 thecam.LookAt(transform.position);
             }
             if (cam_type == 1)
             {
-                TempV = transform.right * 15f;
-                thecam.position = transform.position - TempV + Vector3.up * 4 - cam_add_pos * 0.1f;
+                CamOffset = transform.right * 15f;
+                thecam.position = transform.position - CamOffset + Vector3.up * 4 - cam_add_pos * 0.1f;
                 thecam.rotation = transform.rotation;
                 thecam.Rotate(Vector3.up * 90);
             }
             if (cam_type == 2)
             {
-                TempV = transform.right * 30;
-                thecam.position = transform.position - TempV + Vector3.up * 7 - cam_add_pos * 0.2f;
+                CamOffset = transform.right * 30;
+                thecam.position = transform.position - CamOffset + Vector3.up * 7 - cam_add_pos * 0.2f;
                 thecam.rotation = transform.rotation;
                 thecam.Rotate(Vector3.up * 90);
             }
             if (cam_type == 3)
             {
-                // TempV is still zero here, so this view sits 3 units along the car's right axis.
-                thecam.position = transform.position - TempV + transform.right * 3;
+                // CamOffset is still zero here, so this view sits 3 units along the car's right axis.
+                thecam.position = transform.position - CamOffset + transform.right * 3;
                 thecam.rotation = transform.rotation;
                 thecam.Rotate(Vector3.up * 90);
             }
@@ -331,17 +313,14 @@ public class carroscript : MonoBehaviour
     public virtual void  OnGUI()
     {
         GUI.color = Color.white;
-        int TempInt = (int) GetComponent<velocity_car>().velocity;
-        GUI.Label(new Rect(10, Screen.height - 30, 200, 20), TempInt + " Km/h");
+        GUI.Label(new Rect(10, Screen.height - 30, 200, 20), (int) GetComponent<velocity_car>().velocity + " Km/h");
         // Progress is checkpoints over cpmax; cpmax is a float so the division is not truncated,
         // e.g. 15/30 shows 50%.
-        TempInt = (int) (100 * (CP_num / cpmax));
-        GUI.Label(new Rect(10, Screen.height - 55, 200, 20), "Progresso = " + TempInt + "%");
+        GUI.Label(new Rect(10, Screen.height - 55, 200, 20), "Progresso = " + (int) (100 * (CP_num / cpmax)) + "%");
         GUI.Label(new Rect(10, Screen.height - 80, 200, 20), "LAP " + laps + "/" + lapsmax);
         if (!(hangtime <= 5))
         {
-            TempInt = (int)hangtime;
-            GUI.Label(new Rect(10, Screen.height - 105, 200, 20), "HangTime = " + TempInt);
+            GUI.Label(new Rect(10, Screen.height - 105, 200, 20), "HangTime = " + (int)hangtime);
         }
         GUI.Label(new Rect(10, Screen.height - 130, 200, 20), "LapTime = " + timer.ToString("F2"));
         if (wrongway)

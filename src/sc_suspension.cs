@@ -43,11 +43,10 @@ public class sc_suspension : MonoBehaviour
             part.startSize = 60;
             if (touching)
             {
-                float TempFloat = 0f;
-                TempFloat = rootcar.GetComponent<velocity_car>().velocity / 40;
-                if (!(TempFloat <= 1))
-                    TempFloat = 1;
-                part.emissionRate = TempFloat * 20;
+                float SpeedShare = rootcar.GetComponent<velocity_car>().velocity / 40;
+                if (!(SpeedShare <= 1))
+                    SpeedShare = 1;
+                part.emissionRate = SpeedShare * 20;
             }
             else
             {

@@ -211,18 +211,6 @@ namespace UnityEngine
         public Vector3 point;
     }
 
-    public struct LayerMask
-    {
-        public int value;
-
-        public static implicit operator LayerMask(int value)
-        {
-            LayerMask mask;
-            mask.value = value;
-            return mask;
-        }
-    }
-
     public enum ForceMode { Force }
 
     public enum KeyCode { Space, R, T, C, UpArrow, DownArrow, RightArrow, LeftArrow }
