@@ -68,9 +68,6 @@ public class sc_gridgen : MonoBehaviour {
 		int stepz;
 		int i;
 		int k;
-		int refcount=0;
-		int refesperado=0;
-	    Vector3 positor;
 		Transform clon_area=null;
 		
 		cx=0;
@@ -81,7 +78,6 @@ public class sc_gridgen : MonoBehaviour {
 			if((bool)refs_b[valor_t(cx,cz)]){
 			stepx=0;
 			stepz=0;
-			 bool duplastep;
 			 int a;
 				int xref;
 				xref = 0;
@@ -126,9 +122,6 @@ public class sc_gridgen : MonoBehaviour {
 			}	
 			
 			 
-				positor=transform.position;
-			positor += (Vector3.right *cx) * tx;
-			positor += ((Vector3.forward *cz)) * tz;
 				clon_area=Instantiate(areafab) as Transform;
 				final_area.Push(clon_area);
 				clon_area.gameObject.name="Final_area"+cx+"-"+cz;
