@@ -94,14 +94,14 @@ public class carroscript : MonoBehaviour
         // contact keeps no drag at all.
         GetComponent<Rigidbody>().drag = 0.0f;
         GetComponent<Rigidbody>().angularDrag = 0.0f;
-        // MoveDir is the velocity direction in the car's own space; its x part is the sideways
-        // share of the motion, used for drift drag and steering sign.
+        // MoveDir is the velocity direction in the car's own space; the nose is +x, so its x part
+        // is the forward share of the motion, used for drift drag and steering sign.
         MoveDir = transform.InverseTransformPoint(transform.position + GetComponent<Rigidbody>().velocity);
         MoveDir = MoveDir.normalized;
-        // Sliding sideways lowers the drag factor: with dragmin 0.5 and a fully sideways slide (x
-        // = 1), dragcoef is 0.5; straight motion gives 1.
+        // Rolling straight lowers the drag factor: with dragmin 0.5, straight motion (x = 1) gives
+        // a dragcoef of 0.5 and a fully sideways slide gives 1.
         dragcoef = 1 - Mathf.Abs(MoveDir.x) * dragmin;	
-        // Space inverts the factor so drift drag grows with sideways slip instead of shrinking.
+        // Space inverts the factor, so drift drag shrinks with sideways slip instead of growing.
         if (Input.GetKey(KeyCode.Space) && controled)
             dragcoef = 1 - dragcoef;
         // Picks the lowest gear whose threshold the speed has not reached; if the speed passes
