@@ -5,7 +5,7 @@ using Xunit;
 // The engine's stand-in keeps one scene at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>The player car's jobs, through the example's scene and its typed keys.</summary>
+/// <summary>What the player car does, through the example's scene and its typed keys.</summary>
 public class CarTests
 {
     // Two frames: the wheels' triggers touch the ground from the second on.
